@@ -10,7 +10,7 @@ namespace MPDisplay__WPF {
     /// </summary>
     public class App : System.Windows.Application {
         public void InitializeComponent() {
-            this.StartupUri = new System.Uri("MainWindow.xaml", System.UriKind.Relative);
+            this.StartupUri = new System.Uri("Skin/Controls/MainWindow.xaml", System.UriKind.Relative);
         }
         [System.STAThreadAttribute()]
         public static void Main() {

@@ -64,7 +64,7 @@ namespace MPDisplay.Skin.Controls {
             Application.Current.DispatcherUnhandledException += new System.Windows.Threading.DispatcherUnhandledExceptionEventHandler(Current_DispatcherUnhandledException);
             // Tries the native registry view first and falls back to the Wow6432Node view; if both
             // are missing the hard-coded default path is used.
-            string programData = (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\MPDisplay", "ProgramDataPath", @"C:\ProgramData\MPDisplay++\") ?? (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\MPDisplay", "ProgramDataPath", @"C:\ProgramData\MPDisplay++\");
+            string programData = (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\MPDisplay", "ProgramDataPath", @"C:\ProgramData\MPDisplay++\") ?? (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\MPDisplay", "ProgramDataPath", @"C:\ProgramData\MPDisplay++\") ?? this.ProgramData;
             // Logging, layout and event wiring only happen when the data folder exists; otherwise
             // the window is closed before any of it is set up, so Log stays null.
             if(Directory.Exists(programData)) {
@@ -193,12 +193,10 @@ namespace MPDisplay.Skin.Controls {
                 Log.Info("[MPDisplay++] - [LoadSettings()] - Screen DPI Settings Detected, DPI: " + dpiX + "%");
                 //convert the dpi to pixels so its gets scaled up or down
                 this.Left = dpiX != 96.0 ? (GUISettings.GUIOffsetX * 96.0) / dpiX : GUISettings.GUIOffsetX;
-                this.Top = dpiX != 96.0 ? (GUISettings.GUIOffsetY * 96.0) / dpiY : GUISettings.GUIOffsetY;
+                this.Top = dpiY != 96.0 ? (GUISettings.GUIOffsetY * 96.0) / dpiY : GUISettings.GUIOffsetY;
 
                 this.Width = dpiX != 96.0 ? (ScreenWidth * 96.0) / dpiX : ScreenWidth;
-                // Height is scaled with dpiX, not dpiY, and both branches are chosen by dpiX
-                // alone.
-                this.Height = dpiX != 96.0 ? (ScreenHeight * 96.0) / dpiX : ScreenHeight;
+                this.Height = dpiY != 96.0 ? (ScreenHeight * 96.0) / dpiY : ScreenHeight;
             } 
             Log.Info("[MPDisplay++] - [LoadSettings()] - MPDisplay Core Settings Loaded.");
         }
@@ -419,8 +417,7 @@ namespace MPDisplay.Skin.Controls {
         }
         
         protected override void OnPreviewMouseUp(MouseButtonEventArgs e) {
-            // Passes the mouse-up event to the base mouse-down handler.
-            base.OnMouseDown(e);
+            base.OnPreviewMouseUp(e);
         }
 
         protected override void OnMouseEnter(MouseEventArgs e) {
