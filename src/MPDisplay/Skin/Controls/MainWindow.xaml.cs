@@ -47,6 +47,7 @@ namespace MPDisplay.Skin.Controls {
         private EndpointAddress serverEndpoint;
         private NetTcpBinding serverBinding;
         private System.Threading.Timer ReconnectionTimer = null;
+        private readonly object reconnectLock = new object();
         private GUIBase mpdisplayGUI;
         public GUIBase MPDisplayGUI {
             get {
@@ -60,8 +61,6 @@ namespace MPDisplay.Skin.Controls {
         private string currentCursor;
         
         public MPDisplay() {
-            AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
-            Application.Current.DispatcherUnhandledException += new System.Windows.Threading.DispatcherUnhandledExceptionEventHandler(Current_DispatcherUnhandledException);
             // Tries the native registry view first and falls back to the Wow6432Node view; if both
             // are missing the hard-coded default path is used.
             string programData = (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\MPDisplay", "ProgramDataPath", @"C:\ProgramData\MPDisplay++\") ?? (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\MPDisplay", "ProgramDataPath", @"C:\ProgramData\MPDisplay++\") ?? this.ProgramData;
@@ -73,6 +72,9 @@ namespace MPDisplay.Skin.Controls {
                 // Logs go to a Logs subfolder, so ProgramData must end with a path separator.
                 Log.StartLogging(this.ProgramData + @"Logs\", "MPDisplayGUI", false);
                 InitializeComponent();
+                // The exception handlers use Log and MainFrame, so they are attached only once both exist.
+                AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
+                Application.Current.DispatcherUnhandledException += new System.Windows.Threading.DispatcherUnhandledExceptionEventHandler(Current_DispatcherUnhandledException);
                 this.WindowStyle = WindowStyle.None;
                 this.ResizeMode = ResizeMode.NoResize;
                 this.DataContext = this;
@@ -99,14 +101,16 @@ namespace MPDisplay.Skin.Controls {
         }
 
         /// <summary>
-        /// Runs on whichever thread threw; it cannot be marked handled, so the process may still
-        /// end after the error image is set.
+        /// Runs on whichever thread threw, so the error image is set through the dispatcher; it cannot
+        /// be marked handled, so the process may still end after the error image is set.
         /// </summary>
         private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e) {
             Log.Error("[MPDisplay++] - [UnhandledException()] - An Unhandled Exception Occured, Sender: " + (sender != null ? sender.ToString() : "Unknown") + Environment.NewLine + (e.ExceptionObject == null ? "Unknown Exception" : e.ExceptionObject is Exception ? (e.ExceptionObject as Exception).ToString() : "Unknown Exception"));
-            MainFrame.Child = null;
-            HasExecption = true;
-            GUIBase_OnGUIBaseGUIExceptionEvent(sender);
+            this.Dispatcher.Invoke(new Action(delegate() {
+                MainFrame.Child = null;
+                HasExecption = true;
+                GUIBase_OnGUIBaseGUIExceptionEvent(sender);
+            }));
         }
         
         /// <summary>
@@ -202,8 +206,8 @@ namespace MPDisplay.Skin.Controls {
         }
         
         private void InitializeGUI(string dataFolder) {
-            // Subscribes to a static event, so each restart through MainWindow_Loaded adds another
-            // handler.
+            // The event is static, so the handler is removed first and each restart leaves just one.
+            GUIBase.OnGUIBaseGUIExceptionEvent -= new GUIExceptionEvent(GUIBase_OnGUIBaseGUIExceptionEvent);
             GUIBase.OnGUIBaseGUIExceptionEvent += new GUIExceptionEvent(GUIBase_OnGUIBaseGUIExceptionEvent);
             this.MPDisplayGUI = new GUIBase(dataFolder, Log);
             // When the interface fails to load, the splash image stays visible and PropertyList
@@ -269,26 +273,35 @@ namespace MPDisplay.Skin.Controls {
         }
 
         private void ConnectToServer(object state) {
-            Log.Info("[MPDisplay++] - [ConnectToServer()] - Attempting To Connect To MPDisplayServer....");
-            // This window is the callback instance, and the callback behavior lets calls arrive on
-            // any thread concurrently.
-            InstanceContext context = new InstanceContext(this);
-            MPDisplayClient = new MessageClient(context, serverBinding, serverEndpoint);
-            // Each attempt creates a new client, so removing handlers first only affects the new
-            // instance; the old client is replaced without being closed.
-            MPDisplayClient.InnerChannel.Faulted -= new EventHandler(Channel_Faulted);
-            MPDisplayClient.ConnectCompleted -= Connect_Completed;
-            MPDisplayClient.DisconnectCompleted -= Disconnect_Completed;
-            MPDisplayClient.SendToMediaPortalCompleted -= SendToMediaPortal_Completed;
-            MPDisplayClient.InnerChannel.Faulted += new EventHandler(Channel_Faulted);
-            MPDisplayClient.ConnectCompleted += Connect_Completed;
-            MPDisplayClient.DisconnectCompleted += Disconnect_Completed;
-            MPDisplayClient.SendToMediaPortalCompleted += SendToMediaPortal_Completed;     
+            lock(this.reconnectLock) {
+                // A tick of a timer that has been stopped meanwhile must not replace a connected client.
+                if(state != null && state != this.ReconnectionTimer) {
+                    return;
+                }
+                Log.Info("[MPDisplay++] - [ConnectToServer()] - Attempting To Connect To MPDisplayServer....");
+                // This window is the callback instance, and the callback behavior lets calls arrive on
+                // any thread concurrently.
+                InstanceContext context = new InstanceContext(this);
+                // Each attempt creates a new client, so the old one is unhooked and aborted first,
+                // which releases its channel.
+                if(MPDisplayClient != null) {
+                    MPDisplayClient.InnerChannel.Faulted -= new EventHandler(Channel_Faulted);
+                    MPDisplayClient.ConnectCompleted -= Connect_Completed;
+                    MPDisplayClient.DisconnectCompleted -= Disconnect_Completed;
+                    MPDisplayClient.SendToMediaPortalCompleted -= SendToMediaPortal_Completed;
+                    MPDisplayClient.Abort();
+                }
+                MPDisplayClient = new MessageClient(context, serverBinding, serverEndpoint);
+                MPDisplayClient.InnerChannel.Faulted += new EventHandler(Channel_Faulted);
+                MPDisplayClient.ConnectCompleted += Connect_Completed;
+                MPDisplayClient.DisconnectCompleted += Disconnect_Completed;
+                MPDisplayClient.SendToMediaPortalCompleted += SendToMediaPortal_Completed;     
 
-            // The connection name identifies this display to the server, and PropertyList tells it
-            // which properties to send.
-            ThisUser = new MPDisplayUser(connection_Name, PropertyList);
-            MPDisplayClient.ConnectAsync(ThisUser);
+                // The connection name identifies this display to the server, and PropertyList tells it
+                // which properties to send.
+                ThisUser = new MPDisplayUser(connection_Name, PropertyList);
+                MPDisplayClient.ConnectAsync(ThisUser);
+            }
         }
 
         private void DisconnectFromServer() {
@@ -326,18 +339,24 @@ namespace MPDisplay.Skin.Controls {
         /// seconds until a connect succeeds.
         /// </summary>
         private void ReconnectToServer() {
-            if(ReconnectionTimer == null) {
-                ReconnectionTimer = new System.Threading.Timer(new TimerCallback(ConnectToServer), null, 10000, 30000);
+            lock(this.reconnectLock) {
+                if(ReconnectionTimer == null) {
+                    // The timer is its own state, so ConnectToServer can tell a tick of a stopped timer.
+                    ReconnectionTimer = new System.Threading.Timer(new TimerCallback(ConnectToServer));
+                    ReconnectionTimer.Change(10000, 30000);
+                }
             }
         }
 
         private void StopTryingToReconnect() {
-            if(ReconnectionTimer != null) {
-                // Disposing does not wait for a callback already running, so one more attempt can
-                // still start.
-                ReconnectionTimer.Dispose();
+            lock(this.reconnectLock) {
+                if(ReconnectionTimer != null) {
+                    // Disposing does not wait for a callback already running; that tick finds the
+                    // timer stopped and does nothing.
+                    ReconnectionTimer.Dispose();
+                }
+                ReconnectionTimer = null;
             }
-            ReconnectionTimer = null;
         }
 
         private void Disconnect_Completed(object sender, AsyncCompletedEventArgs e) {
@@ -445,8 +464,8 @@ namespace MPDisplay.Skin.Controls {
                     }));
                     IsGUILoaded = false;
                     HasExecption = false;
-                    // A reload also reconnects, creating another client without disconnecting the
-                    // current one.
+                    // A reload also reconnects, so the current client disconnects first.
+                    DisconnectFromServer();
                     MainWindow_Loaded(this, null);
                     if(IsGUILoaded) {
                         Log.Info("[MPDisplay++] - [RestartOnException] - RestartOnException Successfull.");
