@@ -230,13 +230,13 @@ namespace MPDisplay.Skin.Controls {
         private void GUIBase_OnGUIBaseGUIExceptionEvent(object sender) {
             MainFrame.Child = new System.Windows.Controls.Image() {
                 Source = new BitmapImage(new Uri(ImageError, UriKind.RelativeOrAbsolute))
-            }; ;
+            };
             HasExecption = true;
         }
 
         private void InitializeServerConnection() {
             Log.Info("[MPDisplay++] - [InitializeServerConnection()] - Initializing Server Connection...");
-            connectString = @"net.tcp://" + connectionIP + @":" + connection_Port + @"/MPDisplayService"; ;
+            connectString = @"net.tcp://" + connectionIP + @":" + connection_Port + @"/MPDisplayService";
             serverEndpoint = new EndpointAddress(connectString);
             serverBinding = new NetTcpBinding();
             // All security is turned off, so client and server bindings must match this for the
