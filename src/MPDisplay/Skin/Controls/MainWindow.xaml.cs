@@ -256,9 +256,9 @@ namespace MPDisplay.Skin.Controls {
             serverBinding.ListenBacklog = 50000;
             serverBinding.MaxConnections = 50000;
             // Size limits are at their maximum so large property and list messages are accepted.
-            serverBinding.MaxReceivedMessageSize = 2147483647L; //bytes
+            serverBinding.MaxReceivedMessageSize = int.MaxValue; //bytes
             serverBinding.MaxBufferSize = int.MaxValue;
-            serverBinding.MaxBufferPoolSize = 2147483647L;
+            serverBinding.MaxBufferPoolSize = int.MaxValue;
             serverBinding.ReaderQuotas.MaxArrayLength = int.MaxValue;
             serverBinding.ReaderQuotas.MaxDepth = 32;
             serverBinding.ReaderQuotas.MaxStringContentLength = int.MaxValue;
