@@ -34,7 +34,7 @@ namespace MPDisplay.Skin.Controls {
         private string ImageSplash = @"\Images\Splash16x9.png";
 
         private bool IsGUILoaded = false;
-        private bool HasExecption = false;
+        private bool HasException = false;
         private bool RestartOnException = true;
         private string connectString = string.Empty;
         private string connection_Name = string.Empty;
@@ -96,7 +96,7 @@ namespace MPDisplay.Skin.Controls {
             Log.Error("[MPDisplay++] - [UnhandledException()] - An Unhandled Exception Occured, Sender: " + (sender != null ? sender.ToString() : "Unknown") + Environment.NewLine + e.Exception.ToString());
             e.Handled = true;
             MainFrame.Child = null;
-            HasExecption = true;
+            HasException = true;
             GUIBase_OnGUIBaseGUIExceptionEvent(sender);
         }
 
@@ -108,7 +108,7 @@ namespace MPDisplay.Skin.Controls {
             Log.Error("[MPDisplay++] - [UnhandledException()] - An Unhandled Exception Occured, Sender: " + (sender != null ? sender.ToString() : "Unknown") + Environment.NewLine + (e.ExceptionObject == null ? "Unknown Exception" : e.ExceptionObject is Exception ? (e.ExceptionObject as Exception).ToString() : "Unknown Exception"));
             this.Dispatcher.Invoke(new Action(delegate() {
                 MainFrame.Child = null;
-                HasExecption = true;
+                HasException = true;
                 GUIBase_OnGUIBaseGUIExceptionEvent(sender);
             }));
         }
@@ -231,7 +231,7 @@ namespace MPDisplay.Skin.Controls {
             MainFrame.Child = new System.Windows.Controls.Image() {
                 Source = new BitmapImage(new Uri(ImageError, UriKind.RelativeOrAbsolute))
             };
-            HasExecption = true;
+            HasException = true;
         }
 
         private void InitializeServerConnection() {
@@ -447,7 +447,7 @@ namespace MPDisplay.Skin.Controls {
             base.OnPreviewMouseDown(e);
             // After an error, any click either restarts the interface or closes the window,
             // depending on RestartOnException.
-            if(HasExecption) {
+            if(HasException) {
                 if(RestartOnException) {
                     Log.Info("[MPDisplay++] - [RestartOnException] - RestartOnException Is Enabled, Attempting To Restart MPDisplay++...");
                     MainFrame.Child = null;
@@ -463,7 +463,7 @@ namespace MPDisplay.Skin.Controls {
                         
                     }));
                     IsGUILoaded = false;
-                    HasExecption = false;
+                    HasException = false;
                     // A reload also reconnects, so the current client disconnects first.
                     DisconnectFromServer();
                     MainWindow_Loaded(this, null);
